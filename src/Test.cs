@@ -1,0 +1,9 @@
+namespace SystemCore
+{
+    class Test
+    {
+        static void Main(string[] argv) 
+        {   
+        }
+    }
+}

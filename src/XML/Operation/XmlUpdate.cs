@@ -7,7 +7,6 @@ using System.Net;
 using System.Web;
 using System.Xml;
 using System.Text.RegularExpressions;
-using SystemCore.XML.Node;
 using System.Collections;
 
 namespace SystemCore.XML.Operation

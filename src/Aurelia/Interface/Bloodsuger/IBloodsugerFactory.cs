@@ -1,0 +1,7 @@
+namespace Aurelia.Interface.Bloodsuger
+{
+    public interface IBloodsugerFactory
+    {
+        IBloodsuger CreateBloodsugerBehave();
+    }
+}

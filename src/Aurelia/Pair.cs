@@ -1,0 +1,8 @@
+namespace Aurelia
+{
+    public struct Pair<T1, T2>
+    {
+        public T1 first;
+        public T2 second;
+    }
+}

@@ -369,7 +369,8 @@ namespace SystemCore.UIInterface
         public BooleanArgs<BSModeInfo> ClLoadBloodsuger(string username, string password, CourseDisplayMode mode, BackgroundWorker worker, DoWorkEventArgs e)
         {
             this._xml = new XmlUpdate();
-            _xml.LoadXML(username, password);
+            if (_xml.LoadXML(username, password) != 1)
+                return new BooleanArgs<BSModeInfo>(false, null);
             TBSNode rootNode = (TBSNode)_factory.GetBloodsugerTreeActor(CourseDisplayMode.LOGIN);
             
             _xml.UpdateLocalXml();

@@ -1034,7 +1034,7 @@ namespace SystemCore.XML.Operation
         private bool LoadLocalXmlDoc()
         {
             bool result = false;
-            _localXmlName = Cryptography.Encrypt(userName) + ".xml";
+            _localXmlName = Cryptography.Encrypt(userName).Replace('/', '_') + ".xml";
             try
             {
                 _localXmlDoc.Load(_localXmlName);

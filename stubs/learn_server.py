@@ -6,7 +6,8 @@ Usage: python3 learn_server.py PORT DATA   (PORT 0 picks a free port; the port i
 The client reaches it as its HTTP proxy (http_proxy=http://127.0.0.1:PORT), so each request line holds the
 absolute URL that XmlUpdate asks for. It answers only those requests, in UTF-8, rendered from DATA (a JSON file
 in the form of learn.json) in the markup that XmlUpdate's regular expressions read. Every page but the login
-needs the session cookie that a login hands out."""
+needs the session cookie that a login hands out. Homework handed in (a file posted to uploadFile.jsp, then the
+form posted to hom_wk_handin.jsp) is kept in memory, for the user who handed it in, while the server runs."""
 import json
 import re
 import secrets
@@ -31,6 +32,8 @@ class Site:
         self.users = data["users"]
         self.courses = {c["id"]: c for c in data["courses"]}
         self.sessions = {}
+        self.uploads = {}  # name given to an uploaded file -> (its own name, content)
+        self.handins = {}  # (user, course id, assignment id) -> {"text", "link", "url", "name", "size"}
         self.files = {}  # URL (path and query) -> (name, content)
         for c in data["courses"]:
             for layer in c["layers"]:
@@ -44,7 +47,7 @@ class Site:
 
     def add_file(self, query, f):
         url = "/uploadFile/downloadFile_student.jsp?" + query
-        self.files[url] = (f["file"], f["content"].encode("utf-8"))
+        self.files[url] = (f["file"], f["content"] if isinstance(f["content"], bytes) else f["content"].encode("utf-8"))
         return url
 
     def course_list(self, user, q):
@@ -79,22 +82,34 @@ class Site:
     def assignment(self, q):
         return next(a for a in self.courses[q["course_id"]]["assignments"] if a["id"] == q["id"])
 
+    def handin(self, user, course_id, assignment_id):
+        return self.handins.get((user, course_id, assignment_id), {"text": "", "link": "", "url": None, "size": 0})
+
     def assignments(self, user, q):
         page = ""
         for a in self.courses[q["course_id"]]["assignments"]:
+            h = self.handin(user, q["course_id"], a["id"])
             page += ('<tr><td><a href=hom_wk_detail.jsp?id=%s&course_id=%s&rec_id=%s>%s</a></td>\n'
-                     '<td>%s</td><td>%s</td><td>尚未提交</td><td>0B</td></tr>\n'
-                     % (a["id"], q["course_id"], a["id"], a["title"], a["start"], a["due"]))
+                     '<td>%s</td><td>%s</td><td>%s</td><td>%dB</td></tr>\n'
+                     % (a["id"], q["course_id"], a["id"], a["title"], a["start"], a["due"],
+                        "已经提交" if (user, q["course_id"], a["id"]) in self.handins else "尚未提交", h["size"]))
         return page
 
     def assignment_detail(self, user, q):
         a = self.assignment(q)
         attach = a.get("attachment")
-        return ('<table><tr><td class="title"> 作业说明</td>\n<td class="tr_2"><textarea cols=55 rows=7 wrap=VIRTUAL>%s</textarea></td></tr>\n'
+        h = self.handin(user, q["course_id"], a["id"])
+        return ('<form><input type="hidden" name="post_id" id="post_id" value="%s">\n'
+                '<input type="hidden" name="post_rec_id" id="post_rec_id" value="%s">\n'
+                '<input type="hidden" name="course_id" value="%s">\n<input type="hidden" name="newfilename" value="%s_">\n'
+                '<input type="hidden" name="post_homewk_link" value="%s">\n'
+                '<table><tr><td class="title"> 作业说明</td>\n<td class="tr_2"><textarea cols=55 rows=7 wrap=VIRTUAL>%s</textarea></td></tr>\n'
                 '<tr><td class="title"> 作业附件</td>\n<td class="tr_2">%s</td></tr>\n'
-                '<tr><td class="title"> 上交作业内容</td>\n<td class="tr_2"><textarea cols=55 rows=7 wrap=VIRTUAL></textarea></td></tr>\n'
-                '<tr><td class="title">上交作业附件</td>\n<td class="tr_2"></td></tr></table>'
-                % (a["spec"], file_link(attach["url"], attach["file"]) if attach else ""))
+                '<tr><td class="title"> 上交作业内容</td>\n<td class="tr_2"><textarea cols=55 rows=7 wrap=VIRTUAL>%s</textarea></td></tr>\n'
+                '<tr><td class="title">上交作业附件</td>\n<td class="tr_2">%s</td></tr></table></form>'
+                % (a["id"], a["id"], q["course_id"], user, h["link"], a["spec"],
+                   file_link(attach["url"], attach["file"]) if attach else "", h["text"],
+                   file_link(h["url"], h["name"]) if h["url"] else ""))
 
     def assignment_evaluation(self, user, q):
         e = self.assignment(q).get("evaluation") or {}
@@ -107,6 +122,27 @@ class Site:
                 % (e.get("teacher", ""), e.get("date", ""), e.get("score", ""), e.get("text", ""),
                    file_link(f["url"], f["file"], SITE) if f else ""))
 
+    def upload(self, user, body, content_type):
+        parts = {}
+        for part in body.split(b"--" + content_type.split("boundary=")[1].encode("ascii"))[1:-1]:
+            head, _, content = part.partition(b"\r\n\r\n")
+            head = head.decode("gb18030")
+            parts[re.search(r' name="([^"]*)"', head).group(1)] = (head, content[:-2])
+        name = re.search(r'filename="([^"]*)"', parts["upfile"][0]).group(1)
+        self.uploads[parts["filename"][1].decode("gb18030")] = (re.split(r"[\\/]", name)[-1], parts["upfile"][1])
+        return "上传成功"
+
+    def hand_in(self, user, body, content_type):
+        form = {k: v[0] for k, v in parse_qs(body.decode("ascii"), encoding="gb18030").items()}
+        link = form.get("filename") or form.get("post_homewk_link", "")
+        h = {"text": form.get("post_rec_homewk_detail", ""), "link": link, "url": None, "size": 0}
+        if link in self.uploads:
+            h["name"], content = self.uploads[link]
+            h["url"] = self.add_file("handin=%d" % len(self.files), {"file": h["name"], "content": content})
+            h["size"] = len(content)
+        self.handins[(user, form["course_id"], form["post_id"])] = h
+        return "作业提交成功"
+
 
 PAGES = {
     "/MultiLanguage/lesson/student/MyCourse.jsp": Site.course_list,
@@ -116,6 +152,10 @@ PAGES = {
     "/MultiLanguage/lesson/student/hom_wk_brw.jsp": Site.assignments,
     "/MultiLanguage/lesson/student/hom_wk_detail.jsp": Site.assignment_detail,
     "/MultiLanguage/lesson/student/hom_wk_view.jsp": Site.assignment_evaluation,
+}
+FORMS = {
+    "/uploadFile/uploadFile.jsp": Site.upload,
+    "/lesson/student/hom_wk_handin.jsp": Site.hand_in,
 }
 
 
@@ -156,6 +196,8 @@ class Handler(BaseHTTPRequestHandler):
             return self.reply(403, "请先登录")
         if url.path in PAGES:
             return self.reply(200, PAGES[url.path](self.site, user, q))
+        if url.path in FORMS:
+            return self.reply(200, FORMS[url.path](self.site, user, self.body(), self.headers.get("Content-Type", "")))
         self.reply(404, "Not found")
 
     do_GET = do_POST = handle_request

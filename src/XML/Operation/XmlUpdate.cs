@@ -690,6 +690,7 @@ namespace SystemCore.XML.Operation
 
                 StreamReader sr = new StreamReader(httpWebRequest.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
 
                 // 提交回复
                 byte[] byteReply = System.Text.Encoding.UTF8.GetBytes(parameters.ToString());
@@ -706,6 +707,7 @@ namespace SystemCore.XML.Operation
 
                 sr = new StreamReader(httpWebRequest.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
             }
             catch
             {
@@ -763,6 +765,7 @@ namespace SystemCore.XML.Operation
 
                 StreamReader sr = new StreamReader(httpWebRequest.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
             }
             catch
             {

@@ -7,7 +7,9 @@ The client reaches it as its HTTP proxy (http_proxy=http://127.0.0.1:PORT), so e
 absolute URL that XmlUpdate asks for. It answers only those requests, in UTF-8, rendered from DATA (a JSON file
 in the form of learn.json) in the markup that XmlUpdate's regular expressions read. Every page but the login
 needs the session cookie that a login hands out. Homework handed in (a file posted to uploadFile.jsp, then the
-form posted to hom_wk_handin.jsp) is kept in memory, for the user who handed it in, while the server runs."""
+form posted to hom_wk_handin.jsp) is kept in memory, for the user who handed it in, while the server runs.
+The files that its pages link to (documents, attachments, evaluation files, files handed in) are served to a
+GET or to the POST with no body that XmlUpdate.download sends; any other link gets 404."""
 import json
 import re
 import secrets
@@ -196,6 +198,8 @@ class Handler(BaseHTTPRequestHandler):
             return self.reply(403, "请先登录")
         if url.path in PAGES:
             return self.reply(200, PAGES[url.path](self.site, user, q))
+        if url.path + "?" + url.query in self.site.files:
+            return self.reply(200, self.site.files[url.path + "?" + url.query][1], "application/octet-stream")
         if url.path in FORMS:
             return self.reply(200, FORMS[url.path](self.site, user, self.body(), self.headers.get("Content-Type", "")))
         self.reply(404, "Not found")

@@ -434,6 +434,9 @@ namespace SystemCore.UIInterface
             List<XmlElement> l = this._xml.GetLeafNodes(this._dicBloodXmlMatch[node]);
             foreach (XmlElement ele in l)
             {
+                //只有课程文件和带附件的作业需要下载
+                if (!ele.Name.Equals("document") && (!ele.Name.Equals("assignment") || ele.GetAttribute("assignAttachUrl").Equals("")))
+                    continue;
                 if (!this._xml.IsDownloaded(ele))
                 {
                     if (_xml.DownloadNode(ele))

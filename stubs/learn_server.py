@@ -36,20 +36,20 @@ class Site:
         self.sessions = {}
         self.uploads = {}  # name given to an uploaded file -> (its own name, content)
         self.handins = {}  # (user, course id, assignment id) -> {"text", "link", "url", "name", "size"}
-        self.files = {}  # URL (path and query) -> (name, content)
+        self.files = {}  # URL (path and query) -> content
         for c in data["courses"]:
             for layer in c["layers"]:
                 for d in layer["documents"]:
-                    d["url"] = self.add_file("course_id=%s&file_id=%s" % (c["id"], d["id"]), d)
+                    d["url"] = self.add_file("course_id=%s&file_id=%s" % (c["id"], d["id"]), d["content"])
             for a in c["assignments"]:
                 if a.get("attachment"):
-                    a["attachment"]["url"] = self.add_file("course_id=%s&hw_id=%s" % (c["id"], a["id"]), a["attachment"])
+                    a["attachment"]["url"] = self.add_file("course_id=%s&hw_id=%s" % (c["id"], a["id"]), a["attachment"]["content"])
                 if a.get("evaluation", {}).get("file"):
-                    a["evaluation"]["file"]["url"] = self.add_file("course_id=%s&eval_id=%s" % (c["id"], a["id"]), a["evaluation"]["file"])
+                    a["evaluation"]["file"]["url"] = self.add_file("course_id=%s&eval_id=%s" % (c["id"], a["id"]), a["evaluation"]["file"]["content"])
 
-    def add_file(self, query, f):
+    def add_file(self, query, content):
         url = "/uploadFile/downloadFile_student.jsp?" + query
-        self.files[url] = (f["file"], f["content"] if isinstance(f["content"], bytes) else f["content"].encode("utf-8"))
+        self.files[url] = content if isinstance(content, bytes) else content.encode("utf-8")
         return url
 
     def course_list(self, user, q):
@@ -77,7 +77,7 @@ class Site:
                 page += ('<tr><td><input type="hidden" value="&getfilelink=%s&id=%s"><a target="_top" href="%s" >\n%s\n</a></td>\n'
                          '<td align="center">%s</td><td align="center">%dB</td><td align="center">%s</td></tr>\n'
                          % (d["file"], d["id"], d["url"], red(d["title"], d.get("red")), d["description"],
-                            len(self.files[d["url"]][1]), d["time"]))
+                            len(self.files[d["url"]]), d["time"]))
             page += "</table></div>\n"
         return page
 
@@ -140,7 +140,7 @@ class Site:
         h = {"text": form.get("post_rec_homewk_detail", ""), "link": link, "url": None, "size": 0}
         if link in self.uploads:
             h["name"], content = self.uploads[link]
-            h["url"] = self.add_file("handin=%d" % len(self.files), {"file": h["name"], "content": content})
+            h["url"] = self.add_file("handin=%d" % len(self.files), content)
             h["size"] = len(content)
         self.handins[(user, form["course_id"], form["post_id"])] = h
         return "作业提交成功"
@@ -199,7 +199,7 @@ class Handler(BaseHTTPRequestHandler):
         if url.path in PAGES:
             return self.reply(200, PAGES[url.path](self.site, user, q))
         if url.path + "?" + url.query in self.site.files:
-            return self.reply(200, self.site.files[url.path + "?" + url.query][1], "application/octet-stream")
+            return self.reply(200, self.site.files[url.path + "?" + url.query], "application/octet-stream")
         if url.path in FORMS:
             return self.reply(200, FORMS[url.path](self.site, user, self.body(), self.headers.get("Content-Type", "")))
         self.reply(404, "Not found")

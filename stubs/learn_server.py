@@ -9,11 +9,15 @@ in the form of learn.json) in the markup that XmlUpdate's regular expressions re
 needs the session cookie that a login hands out. Homework handed in (a file posted to uploadFile.jsp, then the
 form posted to hom_wk_handin.jsp) is kept in memory, for the user who handed it in, while the server runs.
 The files that its pages link to (documents, attachments, evaluation files, files handed in) are served to a
-GET or to the POST with no body that XmlUpdate.download sends; any other link gets 404."""
+GET or to the POST with no body that XmlUpdate.download sends; any other link gets 404. A file marked "drop" in
+DATA is cut off: its connection is reset partway through, as by a network error."""
 import json
 import re
 import secrets
+import socket
+import struct
 import sys
+import time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
 
@@ -37,6 +41,7 @@ class Site:
         self.uploads = {}  # name given to an uploaded file -> (its own name, content)
         self.handins = {}  # (user, course id, assignment id) -> {"text", "link", "url", "name", "size"}
         self.files = {}  # URL (path and query) -> content
+        self.dropped = set()  # URLs of the files whose connection is reset partway through
         for c in data["courses"]:
             for layer in c["layers"]:
                 for d in layer["documents"]:
@@ -45,11 +50,14 @@ class Site:
                 if a.get("attachment"):
                     a["attachment"]["url"] = self.add_file("course_id=%s&hw_id=%s" % (c["id"], a["id"]), a["attachment"]["content"])
                 if a.get("evaluation", {}).get("file"):
-                    a["evaluation"]["file"]["url"] = self.add_file("course_id=%s&eval_id=%s" % (c["id"], a["id"]), a["evaluation"]["file"]["content"])
+                    f = a["evaluation"]["file"]
+                    f["url"] = self.add_file("course_id=%s&eval_id=%s" % (c["id"], a["id"]), f["content"], f.get("drop"))
 
-    def add_file(self, query, content):
+    def add_file(self, query, content, drop=False):
         url = "/uploadFile/downloadFile_student.jsp?" + query
         self.files[url] = content if isinstance(content, bytes) else content.encode("utf-8")
+        if drop:
+            self.dropped.add(url)
         return url
 
     def course_list(self, user, q):
@@ -178,6 +186,15 @@ class Handler(BaseHTTPRequestHandler):
         self.end_headers()
         self.wfile.write(body)
 
+    def drop(self, body):
+        self.send_response(200)
+        self.send_header("Content-Length", str(2 * len(body)))
+        self.end_headers()
+        self.wfile.write(body)
+        time.sleep(0.3)
+        self.connection.setsockopt(socket.SOL_SOCKET, socket.SO_LINGER, struct.pack("ii", 1, 0))
+        self.connection.close()
+
     def body(self):
         return self.rfile.read(int(self.headers.get("Content-Length") or 0))
 
@@ -185,7 +202,7 @@ class Handler(BaseHTTPRequestHandler):
         url = urlsplit(self.path)
         q = {k: v[0] for k, v in parse_qs(url.query).items()}
         if url.path == "/use_go.jsp":
-            form = parse_qs(self.body().decode("latin-1"))
+            form = parse_qs(self.body().decode("latin-1"), encoding="gb18030")
             user = form.get("userid", [""])[0]
             if user in self.site.users and self.site.users[user] == form.get("userpass", [""])[0]:
                 token = secrets.token_hex(16)
@@ -198,6 +215,8 @@ class Handler(BaseHTTPRequestHandler):
             return self.reply(403, "请先登录")
         if url.path in PAGES:
             return self.reply(200, PAGES[url.path](self.site, user, q))
+        if url.path + "?" + url.query in self.site.dropped:
+            return self.drop(self.site.files[url.path + "?" + url.query])
         if url.path + "?" + url.query in self.site.files:
             return self.reply(200, self.site.files[url.path + "?" + url.query], "application/octet-stream")
         if url.path in FORMS:

@@ -28,6 +28,8 @@ namespace SystemCore.Tests
             // this user's encrypted name holds a '/'
             Assert.True(Login("2026010003", "secret3"));
             Assert.Equal(new[] { "软件工程", "数据结构" }, Children(Info.BSUpdateInfo.NewBorn[0].second));
+            // form-reserved characters in the password
+            Assert.True(Login("2026010004", "a+b&c=d"));
         }
 
         [Fact]
@@ -86,6 +88,7 @@ namespace SystemCore.Tests
                 Bloodsuger.DcMarkRead(assignments, true));
 
             Assert.Equal(new[] { notice, notices, course }, Bloodsuger.DcMarkRead(notice, false));
+            Assert.Contains(course, Bloodsuger.DcMarkRead(Info.BSUpdateInfo.NewBorn[0].second, true));
         }
 
         [Fact]
@@ -115,6 +118,7 @@ namespace SystemCore.Tests
             BooleanArgs<string> logout = Bloodsuger.ClLougoutBloodsuger(null, null);
             Assert.True(logout.Result);
             Assert.Equal("Logout success!", logout.Value);
+            Assert.True(Bloodsuger.ClLoadBloodsuger("2026010001", "secret1", CourseDisplayMode.LOGIN, null, null).Result);
         }
     }
 }

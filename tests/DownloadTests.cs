@@ -40,6 +40,10 @@ namespace SystemCore.Tests
             BooleanArgs<string> missing = Bloodsuger.ClSaveAsFile(url.Replace("file_id=24", "file_id=99"), Path.GetFullPath("saved") + "\\none.txt", null, null);
             Assert.False(missing.Result);
             Assert.Equal("下载出错", missing.Value);
+            // the connection is reset partway through this file: no part of it is kept
+            string comment = Bloodsuger.ClGetCourseNodeDetail(Find("软件工程", "课程作业", "需求分析"), null, null).Value.HMEvalFileUrl;
+            Assert.Equal("下载出错", Bloodsuger.ClSaveAsFile(comment, Path.GetFullPath("saved") + "\\comment.txt", null, null).Value);
+            Assert.Equal("下载出错", Bloodsuger.ClSaveAsFile(comment, Path.GetFullPath("saved") + "\\comment.txt", null, null).Value);
 
             Assert.True(Bloodsuger.ClExternOpenNormalFile(Path.Combine("saved", "lists.txt"), null, null).Result);
             Assert.False(Bloodsuger.ClExternOpenNormalFile("missing.txt", null, null).Result);

@@ -28,6 +28,8 @@ namespace SystemCore.Tests
             Assert.Equal("设计见附件", homework.HMUploadText);
             Assert.Equal("design.txt", homework.HMUploadFileName);
             Assert.Equal("10B", homework.HMUploadFileSize);
+            // the assignment changed, so it came back as a new item, with the defaults of one
+            Assert.True(Find("软件工程", "课程作业", "设计文档").Synchronizable);
 
             Login("2026010003", "secret3");
             homework = Detail("软件工程", "课程作业", "设计文档");

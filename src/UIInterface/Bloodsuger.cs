@@ -298,7 +298,7 @@ namespace SystemCore.UIInterface
                 XmlElement xNode = this._dicBloodXmlMatch[node];
                 this._xml.SetAttributeForTreeAndReturn(xNode, GlobalVariants.ISREAD, GlobalVariants.TRUE, temp);
                 //逐个的更新父结点
-                while (this._dicXmlBloodMatch[xNode].Type != BSNodeType.COURSE)
+                while (this._dicXmlBloodMatch[xNode].Type != BSNodeType.COURSE && this._dicXmlBloodMatch[xNode].Type != BSNodeType.BLOODSUGER)
                 {
                     xNode = (XmlElement)xNode.ParentNode;
                     XmlNodeList childrenList = xNode.ChildNodes;
@@ -369,6 +369,8 @@ namespace SystemCore.UIInterface
         public BooleanArgs<BSModeInfo> ClLoadBloodsuger(string username, string password, CourseDisplayMode mode, BackgroundWorker worker, DoWorkEventArgs e)
         {
             this._xml = new XmlUpdate();
+            if (_factory == null)
+                _factory = new BSNodeFactory(this);
             if (_xml.LoadXML(username, password) != 1)
                 return new BooleanArgs<BSModeInfo>(false, null);
             TBSNode rootNode = (TBSNode)_factory.GetBloodsugerTreeActor(CourseDisplayMode.LOGIN);

@@ -8,6 +8,7 @@ using System.Web;
 using System.Xml;
 using System.Text.RegularExpressions;
 using System.Collections;
+using System.Linq;
 
 namespace SystemCore.XML.Operation
 {
@@ -38,8 +39,8 @@ namespace SystemCore.XML.Operation
             string url = @"http://learn.tsinghua.edu.cn/use_go.jsp";
 
             //This is the user information
-            string data = "userid=" + userName + //Learn Username
-                "&userpass=" + passWord +   //Learn Password
+            string data = "userid=" + HttpUtility.UrlEncode(userName, Encoding.GetEncoding("GB2312")) + //Learn Username
+                "&userpass=" + HttpUtility.UrlEncode(passWord, Encoding.GetEncoding("GB2312")) +   //Learn Password
                 "&submit1=%B5%C7%C2%BC";    //http encoding of chinese "登录"
 
             //Encode the user info in ASCII
@@ -549,7 +550,7 @@ namespace SystemCore.XML.Operation
             HttpWebResponse webResponse;
             byte[] btArray = new byte[1024];
             Directory.CreateDirectory(path);
-            FileStream fs;
+            FileStream fs = null;
             String filePath = path + "\\" + filename;
             try
             {
@@ -577,6 +578,12 @@ namespace SystemCore.XML.Operation
             }
             catch (WebException)
             {
+                //不留下只下载了一部分的文件
+                if (fs != null)
+                {
+                    fs.Close();
+                    File.Delete(filePath);
+                }
                 return -1;
             }
             return 1;
@@ -1001,13 +1008,13 @@ namespace SystemCore.XML.Operation
 
         private void addAttrForAll(XmlElement xmlNode, String p, String p_3)
         {
-            xmlNode.SetAttribute(p, p_3);
+            if (!xmlNode.HasAttribute(p))
+            {
+                xmlNode.SetAttribute(p, p_3);
+            }
             foreach (XmlElement child in xmlNode.ChildNodes)
             {
-                if (!child.HasAttribute(p))
-                {
-                    addAttrForAll(child, p, p_3);
-                }
+                addAttrForAll(child, p, p_3);
             }
         }
 
@@ -1124,7 +1131,7 @@ namespace SystemCore.XML.Operation
 
         private void GetUncheckedNodeList(XmlElement orgNode)
         {
-            foreach (XmlElement node in orgNode)
+            foreach (XmlElement node in orgNode.ChildNodes.Cast<XmlElement>().ToList())
             {
                 if (!node.HasAttribute("IsChecked"))
                 {

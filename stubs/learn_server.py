@@ -215,10 +215,11 @@ class Handler(BaseHTTPRequestHandler):
             return self.reply(403, "请先登录")
         if url.path in PAGES:
             return self.reply(200, PAGES[url.path](self.site, user, q))
-        if url.path + "?" + url.query in self.site.dropped:
-            return self.drop(self.site.files[url.path + "?" + url.query])
-        if url.path + "?" + url.query in self.site.files:
-            return self.reply(200, self.site.files[url.path + "?" + url.query], "application/octet-stream")
+        link = url.path + "?" + url.query
+        if link in self.site.dropped:
+            return self.drop(self.site.files[link])
+        if link in self.site.files:
+            return self.reply(200, self.site.files[link], "application/octet-stream")
         if url.path in FORMS:
             return self.reply(200, FORMS[url.path](self.site, user, self.body(), self.headers.get("Content-Type", "")))
         self.reply(404, "Not found")

@@ -495,11 +495,11 @@ namespace SystemCore.XML.Operation
             xmlDoc = new XmlDocument();
             xmlDoc.AppendChild(xmlDoc.CreateElement("category"));
 
-            XmlNode xmlRoot = xmlDoc.DocumentElement;
+            XmlElement xmlRoot = xmlDoc.DocumentElement;
             xmlRoot.RemoveAll();
             // cryptograpy
-            ((XmlElement)xmlRoot).SetAttribute("username", Cryptography.Encrypt(name));
-            ((XmlElement)xmlRoot).SetAttribute("password", Cryptography.Encrypt(pass));
+            xmlRoot.SetAttribute("username", Cryptography.Encrypt(name));
+            xmlRoot.SetAttribute("password", Cryptography.Encrypt(pass));
 
             XmlElement learn = xmlDoc.CreateElement("learn");
             learn.SetAttribute("text", @"网络学堂");
@@ -560,7 +560,6 @@ namespace SystemCore.XML.Operation
                     webRequest.CookieContainer = cookieContainer;
                     webRequest.Method = "POST";
                     webResponse = (HttpWebResponse)webRequest.GetResponse();
-                    long totalBytes = webResponse.ContentLength;
                     fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write);
                     Stream st = webResponse.GetResponseStream();
                     int contentSize = 0;
@@ -1006,15 +1005,15 @@ namespace SystemCore.XML.Operation
             addAttrForAll(orgLearnNode, "IsRead", "false");
         }
 
-        private void addAttrForAll(XmlElement xmlNode, String p, String p_3)
+        private void addAttrForAll(XmlElement xmlNode, String attr, String value)
         {
-            if (!xmlNode.HasAttribute(p))
+            if (!xmlNode.HasAttribute(attr))
             {
-                xmlNode.SetAttribute(p, p_3);
+                xmlNode.SetAttribute(attr, value);
             }
             foreach (XmlElement child in xmlNode.ChildNodes)
             {
-                addAttrForAll(child, p, p_3);
+                addAttrForAll(child, attr, value);
             }
         }
 
@@ -1025,9 +1024,8 @@ namespace SystemCore.XML.Operation
                 modifiedElement.Add(node);
             }
             node.SetAttribute(key, value);
-            foreach (var _child in node.ChildNodes)
+            foreach (XmlElement child in node.ChildNodes)
             {
-                XmlElement child = (XmlElement)_child;
                 SetAttributeForTreeAndReturn(child, key, value, modifiedElement);
             }
         }
@@ -1065,14 +1063,14 @@ namespace SystemCore.XML.Operation
         private void CompareTwoTree(XmlElement orgRootNode, XmlElement newRootNode)
         {
             CmpSubTree(orgRootNode, newRootNode);
-            GetUncheckedNodeList((XmlElement)_localXmlDoc.GetElementsByTagName("category")[0]);
+            RemoveUncheckedNodes((XmlElement)_localXmlDoc.GetElementsByTagName("category")[0]);
         }
 
         private void CmpSubTree(XmlElement orgNode, XmlElement newNode)
         {
             orgNode.SetAttribute("IsChecked", "true");
 
-            if (!GetUncheckedNodeList(orgNode, newNode))
+            if (!IsSameNode(orgNode, newNode))
             {
                 Console.WriteLine("Node Changed: {0}", newNode.GetAttribute("text"));
             }
@@ -1080,7 +1078,7 @@ namespace SystemCore.XML.Operation
             // clone the child list
             XmlNodeList orgChildList = orgNode.ChildNodes;
             XmlNodeList childNodeList = newNode.ChildNodes;
-            XmlNode temp = null;
+            XmlNode lastNode = null;
 
             foreach (XmlElement node in childNodeList)
             {
@@ -1090,15 +1088,15 @@ namespace SystemCore.XML.Operation
                 if (child == null)
                 {
                     XmlNode newOrgNode = orgNode.OwnerDocument.ImportNode(node, true);
-                    if (temp == null)
+                    if (lastNode == null)
                     {
                         AddNodeAfter(orgNode, newOrgNode, orgChildList[0], false);
-                        temp = orgNode.ChildNodes[0];
+                        lastNode = orgNode.ChildNodes[0];
                     }
                     else
                     {
-                        AddNodeAfter(orgNode, newOrgNode, temp, true);
-                        temp = newOrgNode;
+                        AddNodeAfter(orgNode, newOrgNode, lastNode, true);
+                        lastNode = newOrgNode;
                     }
 
                     addAttrForAll((XmlElement)newOrgNode, "IsChecked", "true");
@@ -1107,16 +1105,16 @@ namespace SystemCore.XML.Operation
                 }
 
                 // handle child nodes recursively
-                temp = child;
+                lastNode = child;
                 CmpSubTree(child, node);
 
             }
 
         }
 
-        private void AddNodeAfter(XmlNode orgNode, XmlNode newOrgNode, XmlNode xmlNode, bool p)
+        private void AddNodeAfter(XmlNode orgNode, XmlNode newOrgNode, XmlNode xmlNode, bool after)
         {
-            if (p)
+            if (after)
                 orgNode.InsertAfter(newOrgNode, xmlNode);
             else
                 orgNode.InsertBefore(newOrgNode, xmlNode);
@@ -1129,7 +1127,7 @@ namespace SystemCore.XML.Operation
             Console.WriteLine("Node removed: {0}", e.GetAttribute("text"));
         }
 
-        private void GetUncheckedNodeList(XmlElement orgNode)
+        private void RemoveUncheckedNodes(XmlElement orgNode)
         {
             foreach (XmlElement node in orgNode.ChildNodes.Cast<XmlElement>().ToList())
             {
@@ -1139,12 +1137,12 @@ namespace SystemCore.XML.Operation
                 }
                 else
                 {
-                    GetUncheckedNodeList(node);
+                    RemoveUncheckedNodes(node);
                 }
             }
         }
 
-        private bool GetUncheckedNodeList(XmlElement orgNode, XmlElement newNode)
+        private bool IsSameNode(XmlElement orgNode, XmlElement newNode)
         {
             bool same = true;
             int nodeCount = newNode.Attributes.Count;
@@ -1174,21 +1172,21 @@ namespace SystemCore.XML.Operation
             XmlNodeList orgChildList = orgLearnNode.GetElementsByTagName("course");
             XmlNodeList childNodeList = newLearnNode.GetElementsByTagName("course");
 
-            //新的归纳总结中，会发现GetUncheckedNodeList实际上可以检查出是否有新作业的，所以说这里就不用再求新增内容了
-            foreach (XmlElement oc in childNodeList)
+            //新的归纳总结中，会发现IsSameNode实际上可以检查出是否有新作业的，所以说这里就不用再求新增内容了
+            foreach (XmlElement nc in childNodeList)
             {
-                XmlElement nc = GetNodeFromList(oc, orgChildList);
-                if (nc != null)
+                XmlElement oc = GetNodeFromList(nc, orgChildList);
+                if (oc != null)
                 {
-                    newNoticeList.AddRange(GetNewItemList(oc, nc, "CourseNotice"));
-                    newDocumentList.AddRange(GetNewItemList(oc, nc, "CourseDocuments"));
-                    newHomeworkList.AddRange(GetNewItemList(oc, nc, "CourseAssignments"));
+                    newNoticeList.AddRange(GetNewItemList(nc, oc, "CourseNotice"));
+                    newDocumentList.AddRange(GetNewItemList(nc, oc, "CourseDocuments"));
+                    newHomeworkList.AddRange(GetNewItemList(nc, oc, "CourseAssignments"));
                 }
                 else
                 {
-                    newNoticeList.AddRange(GetNewItemList(oc, "CourseNotice"));
-                    newDocumentList.AddRange(GetNewItemList(oc, "CourseDocuments"));
-                    newHomeworkList.AddRange(GetNewItemList(oc, "CourseAssignments"));
+                    newNoticeList.AddRange(GetNewItemList(nc, "CourseNotice"));
+                    newDocumentList.AddRange(GetNewItemList(nc, "CourseDocuments"));
+                    newHomeworkList.AddRange(GetNewItemList(nc, "CourseAssignments"));
                 }
             }
         }
@@ -1244,11 +1242,11 @@ namespace SystemCore.XML.Operation
             return newItem;
         }
 
-        private XmlElement GetNodeFromList(XmlElement node, XmlNodeList courseList)
+        private XmlElement GetNodeFromList(XmlElement node, XmlNodeList nodeList)
         {
-            foreach (XmlElement child in courseList)
+            foreach (XmlElement child in nodeList)
             {
-                if (GetUncheckedNodeList(child, node))
+                if (IsSameNode(child, node))
                 {
                     return child;
                 }

@@ -28,8 +28,7 @@ namespace SystemCore.UIInterface
         
         public string DcGetCourseSummary(TBSNode node)
         {
-            XmlElement temp = _dicBloodXmlMatch[node];
-            return temp.GetAttribute("text");
+            return _dicBloodXmlMatch[node].GetAttribute("text");
         }
 
         public IBSNodeFactory Factory
@@ -42,19 +41,19 @@ namespace SystemCore.UIInterface
             _dicBloodXmlMatch.Add(parent, xmlElement);
             _dicXmlBloodMatch.Add(xmlElement, parent);
             
-            TBSNode temp;
-            Pair<TBSNode, TBSNode> miniTrinket;
+            TBSNode childNode;
+            Pair<TBSNode, TBSNode> newBorn;
             //开始递归建树
             foreach(XmlElement child in xmlElement.ChildNodes)
             {
-                temp = _factory.
+                childNode = _factory.
                     CreateBloodsugerNodeActor(GetXmlNodeType(child), GetXmlNodeHeader(child),
                     GetUnreadCnt(child), IsRedCross(child), IsSynchronizable(child), IsNoticable(child));
-                miniTrinket.first = temp;
-                miniTrinket.second = parent;
-                info.BSUpdateInfo.NewBorn.Add(miniTrinket);
+                newBorn.first = childNode;
+                newBorn.second = parent;
+                info.BSUpdateInfo.NewBorn.Add(newBorn);
 
-                BuildBSTree(temp, child, ref info);
+                BuildBSTree(childNode, child, ref info);
             }
             
                 
@@ -220,8 +219,8 @@ namespace SystemCore.UIInterface
                     detail.HMTitle = xNode.GetAttribute("text");
                     detail.HMStartDate = xNode.GetAttribute("startDate");
                     detail.HMDueDate = xNode.GetAttribute("dueDate");
-                    string temp_string = DateTime.Now.ToString("yyyy-MM-dd");
-                    if (temp_string.CompareTo(detail.HMDueDate) <= 0)
+                    string today = DateTime.Now.ToString("yyyy-MM-dd");
+                    if (today.CompareTo(detail.HMDueDate) <= 0)
                         detail.HMIsUploadable = true;
                     else
                         detail.HMIsUploadable = false;
@@ -290,13 +289,13 @@ namespace SystemCore.UIInterface
         public IList<TBSNode> DcMarkRead(TBSNode node, bool value)
         {
             List<TBSNode> result = new List<TBSNode>();
-            List<XmlElement> temp = new List<XmlElement>();
+            List<XmlElement> modified = new List<XmlElement>();
             //如果需要把所有的结点标记为已读
             if (value)
             {
                 //先设置所有的叶子结点
                 XmlElement xNode = this._dicBloodXmlMatch[node];
-                this._xml.SetAttributeForTreeAndReturn(xNode, GlobalVariants.ISREAD, GlobalVariants.TRUE, temp);
+                this._xml.SetAttributeForTreeAndReturn(xNode, GlobalVariants.ISREAD, GlobalVariants.TRUE, modified);
                 //逐个的更新父结点
                 while (this._dicXmlBloodMatch[xNode].Type != BSNodeType.COURSE && this._dicXmlBloodMatch[xNode].Type != BSNodeType.BLOODSUGER)
                 {
@@ -318,7 +317,7 @@ namespace SystemCore.UIInterface
                         break;
                     //所有孩子结点都已读，那么就更新该父结点，并添加到修改列表之中
                     this._xml.SetAttributeForNode(xNode, GlobalVariants.ISREAD, GlobalVariants.TRUE);
-                    temp.Add(xNode);
+                    modified.Add(xNode);
                 }
                 
             }
@@ -326,7 +325,7 @@ namespace SystemCore.UIInterface
             {
                 //先设置本身结点
                 XmlElement xNode = this._dicBloodXmlMatch[node];
-                this._xml.SetAttributeForTreeAndReturn(xNode, GlobalVariants.ISREAD, GlobalVariants.FALSE, temp);
+                this._xml.SetAttributeForTreeAndReturn(xNode, GlobalVariants.ISREAD, GlobalVariants.FALSE, modified);
                 //向上逐个更新父结点,直到父节点不是true然后退出
                 while (this._dicXmlBloodMatch[xNode].Type != BSNodeType.BLOODSUGER)
                 {
@@ -334,11 +333,11 @@ namespace SystemCore.UIInterface
                     if(!xNode.GetAttribute(GlobalVariants.ISREAD).Equals(GlobalVariants.TRUE))
                         break;
                     this._xml.SetAttributeForNode(xNode, GlobalVariants.ISREAD, GlobalVariants.FALSE);
-                    temp.Add(xNode);
+                    modified.Add(xNode);
                 }
             }
-            for (int i = 0; i < temp.Count; i++)
-                result.Add(_dicXmlBloodMatch[temp[i]]);
+            for (int i = 0; i < modified.Count; i++)
+                result.Add(_dicXmlBloodMatch[modified[i]]);
             return result;
         }
         public bool DcUploadable(TBSNode node)
@@ -373,7 +372,7 @@ namespace SystemCore.UIInterface
                 _factory = new BSNodeFactory(this);
             if (_xml.LoadXML(username, password) != 1)
                 return new BooleanArgs<BSModeInfo>(false, null);
-            TBSNode rootNode = (TBSNode)_factory.GetBloodsugerTreeActor(CourseDisplayMode.LOGIN);
+            TBSNode rootNode = _factory.GetBloodsugerTreeActor(CourseDisplayMode.LOGIN);
             
             _xml.UpdateLocalXml();
             
@@ -397,8 +396,7 @@ namespace SystemCore.UIInterface
 
         public BooleanArgs<BSUploadInfo> ClUploadFile(TBSNode node, string filePath, string description, BackgroundWorker worker, DoWorkEventArgs e)
         {
-            XmlElement myEle = _dicBloodXmlMatch[node];
-            string url=myEle.GetAttribute(GlobalVariants.HMURL);
+            string url=_dicBloodXmlMatch[node].GetAttribute(GlobalVariants.HMURL);
             if (filePath == null)
             {
                 if (_xml.ReplyHomeworkWithoutFile(url, description))

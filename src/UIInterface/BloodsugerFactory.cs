@@ -6,7 +6,7 @@ namespace SystemCore.UIInterface
     {
         public IBloodsuger CreateBloodsugerBehave()
         {
-            return (IBloodsuger)new Bloodsuger();
+            return new Bloodsuger();
         }
     }
 }

@@ -92,13 +92,13 @@ class Site:
     def assignment(self, q):
         return next(a for a in self.courses[q["course_id"]]["assignments"] if a["id"] == q["id"])
 
-    def handin(self, user, course_id, assignment_id):
+    def handed_in(self, user, course_id, assignment_id):
         return self.handins.get((user, course_id, assignment_id), {"text": "", "link": "", "url": None, "size": 0})
 
     def assignments(self, user, q):
         page = ""
         for a in self.courses[q["course_id"]]["assignments"]:
-            h = self.handin(user, q["course_id"], a["id"])
+            h = self.handed_in(user, q["course_id"], a["id"])
             page += ('<tr><td><a href=hom_wk_detail.jsp?id=%s&course_id=%s&rec_id=%s>%s</a></td>\n'
                      '<td>%s</td><td>%s</td><td>%s</td><td>%dB</td></tr>\n'
                      % (a["id"], q["course_id"], a["id"], a["title"], a["start"], a["due"],
@@ -108,7 +108,7 @@ class Site:
     def assignment_detail(self, user, q):
         a = self.assignment(q)
         attach = a.get("attachment")
-        h = self.handin(user, q["course_id"], a["id"])
+        h = self.handed_in(user, q["course_id"], a["id"])
         return ('<form><input type="hidden" name="post_id" id="post_id" value="%s">\n'
                 '<input type="hidden" name="post_rec_id" id="post_rec_id" value="%s">\n'
                 '<input type="hidden" name="course_id" value="%s">\n<input type="hidden" name="newfilename" value="%s_">\n'
